@@ -47,6 +47,10 @@ namespace dalnotia
         /// time.
         /// </summary>
         private Mutex _signLock;
+        /// <summary>
+        /// The UI thread's context, which the tray icon's balloons are posted to.
+        /// </summary>
+        private SynchronizationContext _uiContext;
 
         public TordalorApplicationContext()
 		{
@@ -87,6 +91,7 @@ namespace dalnotia
             // The tray icon and menu must exist before the signer starts, because popups and menu
             // updates use them.
             InitializeContext();
+            _uiContext = SynchronizationContext.Current;
 
             trayIcon.Visible = true;
             if (_settings.CanStart && _settings.Autostart)
@@ -493,8 +498,9 @@ namespace dalnotia
                     icon = ToolTipIcon.Error; break;
             }
 
-            // The balloon is shown for 3000 ms, titled with the tray text.
-            trayIcon.ShowBalloonTip(3000, title, message, icon);
+            // The balloon is shown for 3000 ms, titled with the tray text, from the UI thread:
+            // Mono's tray icon shows no balloon asked for from a pool thread.
+            _uiContext.Post(state => trayIcon.ShowBalloonTip(3000, title, message, icon), null);
         }
 
         public void ShowPopupInformation(string message)
