@@ -35,12 +35,7 @@ namespace dalnotia.Tests
             Ui.Run(() =>
             {
                 using (var form = new ConfigForm())
-                using (var dialogs = Ui.Answer(AddClient(Samples.OrgToken.ToString(), "org-pin").Concat(new[] {
-                    ("PincodeForm", (Action<Form>)(pin => {
-                        Ui.Find<TextBox>(pin, "textBoxPincode").Text = "1234";
-                        Ui.Find<Button>(pin, "buttonOK").PerformClick();
-                    }))
-                }).ToArray()))
+                using (var dialogs = Ui.Answer(AddClient(Samples.OrgToken.ToString(), "org-pin").Append(EnterPin("1234")).ToArray()))
                 {
                     form.SetUrl(Samples.PortalUrl);
                     form.Show();
@@ -91,6 +86,87 @@ namespace dalnotia.Tests
                     }, messages);
                     Assert.Single(form.GetCertificateData());
                 }
+            });
+        }
+
+        [Fact]
+        public void EditedClientGetsTheNewlyChosenCertificate()
+        {
+            Ui.Run(() =>
+            {
+                CertificateData stored = Samples.Certificate("org-nopin");
+                string shown = null;
+                var steps = AddClient(Samples.OrgToken.ToString(), "org-pin");
+                Action<Form> choose = steps[0].Item2;
+                steps[0] = ("ClientConfigForm", client =>
+                {
+                    shown = Ui.Find<CertificateControl>(client, "clientCertificateControl").GetData().Thumbprint;
+                    choose(client);
+                });
+                using (var form = new ConfigForm())
+                using (var dialogs = Ui.Answer(steps.Append(EnterPin("1234")).ToArray()))
+                {
+                    form.SetUrl(Samples.PortalUrl);
+                    form.SetCertificateData(new Dictionary<Guid, CertificateData> { [Samples.OrgToken] = stored });
+                    form.Show();
+                    Ui.Click(Ui.Find<PictureBox>(form, "pictEdit"));
+
+                    Assert.True(dialogs.Done);
+                    Assert.Equal(stored.Thumbprint, shown);
+                    Assert.Equal(Samples.Certificate("org-pin").Thumbprint, form.GetCertificateData()[Samples.OrgToken].Thumbprint);
+                    Assert.Equal("1234", form.EnteredPin[Samples.OrgToken]);
+                }
+            });
+        }
+
+        [Fact]
+        public void DeleteIconRemovesTheClientOnlyOnceConfirmed()
+        {
+            Ui.Run(() =>
+            {
+                using (var form = new ConfigForm())
+                {
+                    form.SetCertificateData(new Dictionary<Guid, CertificateData> { [Samples.OrgToken] = Samples.Certificate("org-nopin") });
+                    form.Show();
+                    using (Ui.Answer(("MessageBoxForm", box => box.DialogResult = DialogResult.No)))
+                        Ui.Click(Ui.Find<PictureBox>(form, "pictDelete"));
+                    Assert.Single(form.GetCertificateData());
+
+                    using (Ui.Answer(("MessageBoxForm", box => box.DialogResult = DialogResult.Yes)))
+                        Ui.Click(Ui.Find<PictureBox>(form, "pictDelete"));
+                    Assert.Empty(form.GetCertificateData());
+                    Assert.Empty(Ui.Find<FlowLayoutPanel>(form, "settingsFlowLayoutPanel").Controls);
+                }
+            });
+        }
+
+        [Fact]
+        public void CertificateIconShowsTheCertificateFromThePlugin()
+        {
+            Ui.Run(() =>
+            {
+                CertificateData cert = Samples.Certificate("org-token");
+                string shown = null;
+                using (var form = new ConfigForm())
+                using (var dialogs = Ui.Answer(("Form", viewer => { shown = viewer.Controls[0].Text; viewer.Close(); })))
+                {
+                    form.SetCertificateData(new Dictionary<Guid, CertificateData> { [Samples.OrgToken] = cert });
+                    form.Show();
+                    Ui.Click(Ui.Find<PictureBox>(form, "pictCertificate"));
+
+                    Assert.True(dialogs.Done);
+                    Assert.Contains(cert.Thumbprint, shown);
+                    Assert.Contains("Тестовый УЦ", shown);
+                }
+            });
+        }
+
+        static (string, Action<Form>) EnterPin(string pin)
+        {
+            return ("PincodeForm", form =>
+            {
+                Ui.Find<TextBox>(form, "textBoxPincode").Text = pin;
+                Ui.Find<Button>(form, "buttonOK").PerformClick();
             });
         }
 

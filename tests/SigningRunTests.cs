@@ -36,7 +36,7 @@ namespace dalnotia.Tests
                 }.SaveSettings();
 
                 var context = new TordalorApplicationContext();
-                ContextMenuStrip menu = Ui.TrayMenu(context);
+                ContextMenuStrip menu = Ui.TrayIcon(context).ContextMenuStrip;
 
                 Assert.True(Ui.PumpUntil(() => Log().Contains("Подписано 2 документ(ов)"), 30), Log());
                 Assert.True(Ui.PumpUntil(() => Log().Contains("Ошибка вызова метода /prepare, Требуется пополнить баланс"), 5), Log());

@@ -110,14 +110,14 @@ namespace dalnotia.Tests
         }
 
         /// <summary>
-        /// The tray icon's menu, its handle made as when the user first opens it.
+        /// The tray icon, its menu's handle made as when the user first opens the menu.
         /// </summary>
-        public static ContextMenuStrip TrayMenu(TordalorApplicationContext context)
+        public static NotifyIcon TrayIcon(TordalorApplicationContext context)
         {
-            ContextMenuStrip menu = ((NotifyIcon)typeof(TordalorApplicationContext)
-                .GetField("trayIcon", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(context)).ContextMenuStrip;
-            menu.Handle.ToString();
-            return menu;
+            var icon = (NotifyIcon)typeof(TordalorApplicationContext)
+                .GetField("trayIcon", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(context);
+            icon.ContextMenuStrip.Handle.ToString();
+            return icon;
         }
 
         /// <summary>A control that has no PerformClick (an icon) clicked.</summary>
