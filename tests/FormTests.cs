@@ -161,7 +161,7 @@ namespace dalnotia.Tests
             });
         }
 
-        static (string, Action<Form>) EnterPin(string pin)
+        internal static (string, Action<Form>) EnterPin(string pin)
         {
             return ("PincodeForm", form =>
             {

@@ -47,5 +47,42 @@ namespace dalnotia.Tests
                 context.ExitThread();
             });
         }
+
+        [Fact]
+        public void StartRefusesAnExpiredCertificateAndAContainerRefusingItsPin()
+        {
+            Ui.Run(() =>
+            {
+                var messages = new List<string>();
+                Action<Form> read = box => { messages.Add(Ui.MessageText(box)); box.DialogResult = DialogResult.OK; };
+                using (var dialogs = Ui.Answer(("MessageBoxForm", read),
+                    FormTests.EnterPin("0000"),
+                    ("MessageBoxForm", read)))
+                {
+                    foreach (string container in new[] { "person-expired", "org-pin" })
+                    {
+                        File.Delete(LogFile);
+                        new ConfigSettings
+                        {
+                            Url = Samples.PortalUrl,
+                            Autostart = true,
+                            Clients = new Dictionary<Guid, CertificateSettings>
+                            {
+                                [Samples.OrgToken] = new CertificateSettings { Thumbprint = Samples.Certificate(container).Thumbprint }
+                            }
+                        }.SaveSettings();
+
+                        var context = new TordalorApplicationContext();
+                        Assert.True(Ui.PumpUntil(() => Log().Contains("Запуск невозможен, нет ни одной рабочей конфигурации"), 10), Log());
+                        context.ExitThread();
+                    }
+                    Assert.True(dialogs.Done);
+                }
+                Assert.Equal(new[] {
+                    "Неверный период действия сертификата для токена " + Samples.OrgToken + ".",
+                    "Не удается проверить ключевой контейнер для токена " + Samples.OrgToken + "."
+                }, messages);
+            });
+        }
     }
 }
