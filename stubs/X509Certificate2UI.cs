@@ -24,10 +24,17 @@ namespace System.Security.Cryptography.X509Certificates
                     string.Format("Действует с {0} по {1}", certificate.NotBefore, certificate.NotAfter),
                     "Отпечаток: " + certificate.Thumbprint
                 });
+                Button ok = new Button();
+                ok.Text = "ОК";
+                ok.DialogResult = DialogResult.OK;
+                ok.Dock = DockStyle.Bottom;
                 form.Text = "Сертификат";
                 form.ClientSize = new Size(520, 200);
                 form.StartPosition = FormStartPosition.CenterScreen;
+                form.AcceptButton = ok;
+                form.CancelButton = ok;
                 form.Controls.Add(text);
+                form.Controls.Add(ok);
                 form.ShowDialog();
             }
         }

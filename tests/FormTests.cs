@@ -148,7 +148,7 @@ namespace dalnotia.Tests
                 CertificateData cert = Samples.Certificate("org-token");
                 string shown = null;
                 using (var form = new ConfigForm())
-                using (var dialogs = Ui.Answer(("Form", viewer => { shown = viewer.Controls[0].Text; viewer.Close(); })))
+                using (var dialogs = Ui.Answer(("Form", viewer => { shown = viewer.Controls.OfType<TextBox>().Single().Text; viewer.Close(); })))
                 {
                     form.SetCertificateData(new Dictionary<Guid, CertificateData> { [Samples.OrgToken] = cert });
                     form.Show();
