@@ -29,10 +29,9 @@ build() {
     sh stubs/make-store.sh "$SELDERIO_STORE"
 }
 
-# Starts the portal stand-in on PORTAL_PORT unless something answers there already.
+# Starts the portal stand-in on PORTAL_PORT and waits until it answers.
 portal() {
-    python3 -c "import socket; socket.create_connection(('127.0.0.1', $PORTAL_PORT), 1)" 2>/dev/null && return
-    python3 stubs/portal.py "$PORTAL_PORT" "$@" >build/portal.log 2>&1 &
+    python3 stubs/portal.py "$PORTAL_PORT" >build/portal.log 2>&1 &
     pids="$pids $!"
     until python3 -c "import socket; socket.create_connection(('127.0.0.1', $PORTAL_PORT), 1)" 2>/dev/null; do sleep 0.2; done
 }
