@@ -11,11 +11,12 @@ using System.Windows.Forms;
 namespace dalnotia.Tests
 {
     /// <summary>
-    /// Drives the program's forms as a user would, from the test thread's message loop.
+    /// Drives the program's forms as a user would, from the UI thread's message loop.
     /// </summary>
     static class Ui
     {
         private static readonly BlockingCollection<Action> UiWork = new BlockingCollection<Action>();
+        private static Thread UiThread;
 
         /// <summary>
         /// Runs a test's body on the one UI thread, under the Windows Forms context, as the
@@ -49,8 +50,6 @@ namespace dalnotia.Tests
                 ExceptionDispatchInfo.Capture(error).Throw();
         }
 
-        private static Thread UiThread;
-
         /// <summary>Pumps the message loop until done() or the time runs out.</summary>
         public static bool PumpUntil(Func<bool> done, int seconds)
         {
@@ -77,6 +76,7 @@ namespace dalnotia.Tests
         {
             private readonly System.Windows.Forms.Timer _timer = new System.Windows.Forms.Timer { Interval = 200 };
             private readonly Queue<(string form, Action<Form> act)> _steps;
+            private readonly Stopwatch _idle = Stopwatch.StartNew();
             private bool _busy;
 
             public Script((string form, Action<Form> act)[] steps)
@@ -86,8 +86,11 @@ namespace dalnotia.Tests
                 {
                     // Ticks come again from inside the modal loops that a step opens.
                     Form top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible);
+                    if (top != null && top.Modal && _idle.Elapsed.TotalSeconds > 30)
+                        top.DialogResult = DialogResult.Cancel; // a dialog nobody answers fails the test, not hangs it
                     if (_busy || top == null || _steps.Count == 0 || top.GetType().Name != _steps.Peek().form)
                         return;
+                    _idle.Restart();
                     Action<Form> act = _steps.Dequeue().act;
                     _busy = true;
                     top.BeginInvoke(new Action(() => { _busy = false; act(top); }));
