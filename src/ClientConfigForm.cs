@@ -86,6 +86,7 @@ namespace dalnotia
                             Cursor = Cursors.Default;
                             MessageBox.Show("Не обнаружены соответствующие токену сертификаты.", "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
                         }
+                        certSelection.Dispose();
                     }
                     else
                     {

@@ -181,6 +181,7 @@ namespace dalnotia
                     }
                 }
             }
+            clientForm.Dispose();
         }
 
         public void DrawClientSettings()
@@ -259,6 +260,7 @@ namespace dalnotia
                 }
                 DrawClientSettings();
             }
+            clientForm.Dispose();
         }
 
         private void deleteClient(string token)

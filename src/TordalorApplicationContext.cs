@@ -220,6 +220,7 @@ namespace dalnotia
                 else
                     startMenuItem.Enabled = false;
             }
+            frm.Dispose();
         }
 
         private void buildContextMenu()
