@@ -269,6 +269,11 @@ namespace dalnotia
             if (MessageBox.Show(this, string.Format("Удалить настройки для токена {0} ?", token), "Внимание", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
             {
                 _certData.Remove(clientToken);
+                // The PIN goes with the client, so the same token can be added again.
+                if (EnteredPin != null)
+                {
+                    EnteredPin.Remove(clientToken);
+                }
                 DrawClientSettings();
             }
         }

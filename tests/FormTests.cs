@@ -120,14 +120,16 @@ namespace dalnotia.Tests
         }
 
         [Fact]
-        public void DeleteIconRemovesTheClientOnlyOnceConfirmed()
+        public void DeleteIconRemovesTheClientOnlyOnceConfirmedAndItCanBeAddedAgain()
         {
             Ui.Run(() =>
             {
                 using (var form = new ConfigForm())
                 {
-                    form.SetCertificateData(new Dictionary<Guid, CertificateData> { [Samples.OrgToken] = Samples.Certificate("org-nopin") });
+                    form.SetUrl(Samples.PortalUrl);
                     form.Show();
+                    using (Ui.Answer(AddClient(Samples.OrgToken.ToString(), "org-nopin")))
+                        Ui.Find<Button>(form, "btnAddClient").PerformClick();
                     using (Ui.Answer(("MessageBoxForm", box => box.DialogResult = DialogResult.No)))
                         Ui.Click(Ui.Find<PictureBox>(form, "pictDelete"));
                     Assert.Single(form.GetCertificateData());
@@ -136,6 +138,13 @@ namespace dalnotia.Tests
                         Ui.Click(Ui.Find<PictureBox>(form, "pictDelete"));
                     Assert.Empty(form.GetCertificateData());
                     Assert.Empty(Ui.Find<FlowLayoutPanel>(form, "settingsFlowLayoutPanel").Controls);
+
+                    using (var dialogs = Ui.Answer(AddClient(Samples.OrgToken.ToString(), "org-nopin")))
+                    {
+                        Ui.Find<Button>(form, "btnAddClient").PerformClick();
+                        Assert.True(dialogs.Done);
+                    }
+                    Assert.Single(Ui.Find<FlowLayoutPanel>(form, "settingsFlowLayoutPanel").Controls);
                 }
             });
         }
