@@ -100,6 +100,7 @@ namespace dalnotia
                     key.SetValue("Interval", Interval);
                     key.SetValue("Autostart", Autostart.ToString());
                     Valid = true;
+                    res = true;
                     if ((Clients != null) && (Clients.Count > 0))
                     {
                         CanStart = true;

@@ -24,7 +24,7 @@ namespace dalnotia.Tests
                     [second] = new CertificateSettings { Thumbprint = "BB02", IsHardware = true },
                 }
             };
-            saved.SaveSettings();
+            Assert.True(saved.SaveSettings());
             RegistryKey clients = Registry.CurrentUser.CreateSubKey(ConfigConstants.RegistryPath + "\\" + ConfigConstants.ClientSettings);
             new CertificateSettings { Thumbprint = "CC03" }.SaveSettings(clients, "not-a-guid");
 
