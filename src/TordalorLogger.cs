@@ -45,13 +45,20 @@ namespace dalnotia
             // goes into the file of its own date.
             string logFile = $@"{System.Windows.Forms.Application.StartupPath}\{logFolder}\{now:yyyy-MM-dd}.txt";
             mutexObj.WaitOne();
-            System.IO.Directory.CreateDirectory(
-                $"{System.Windows.Forms.Application.StartupPath}\\{logFolder}");
-            using (StreamWriter writer = File.AppendText(logFile))
+            // Released even when the folder or the file can't be written, so later lines still get in.
+            try
             {
-                writer.WriteLine(logLine);
+                System.IO.Directory.CreateDirectory(
+                    $"{System.Windows.Forms.Application.StartupPath}\\{logFolder}");
+                using (StreamWriter writer = File.AppendText(logFile))
+                {
+                    writer.WriteLine(logLine);
+                }
             }
-            mutexObj.ReleaseMutex();
+            finally
+            {
+                mutexObj.ReleaseMutex();
+            }
         }
 
         static public Task LogInformation(string format, params object[] args)

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 
@@ -46,6 +48,20 @@ namespace dalnotia.Tests
                 Assert.Contains("Сервис остановлен", Log());
                 context.ExitThread();
             });
+        }
+
+        [Fact]
+        public void LogLinesAreWrittenAgainAfterAFailedWrite()
+        {
+            // The day's log file is a folder for a moment, so appending to it fails.
+            File.Delete(LogFile);
+            Directory.CreateDirectory(LogFile);
+            Assert.ThrowsAny<Exception>(() => TordalorLogger.LogError("Сбой").Wait());
+            Directory.Delete(LogFile);
+
+            Task[] lines = Enumerable.Range(0, 8).Select(i => TordalorLogger.LogInformation("Строка {0}", i)).ToArray();
+            Assert.True(Task.WaitAll(lines, 10000));
+            Assert.Contains("Строка 7", Log());
         }
 
         [Fact]
