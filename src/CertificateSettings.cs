@@ -27,6 +27,7 @@ namespace dalnotia
                     res = true;
                 }
                 catch { }
+                clientkey.Close();
             }
             return res;
         }
@@ -46,6 +47,7 @@ namespace dalnotia
                     res = true;
                 }
                 catch { }
+                clientkey.Close();
             }
             return res;
         }

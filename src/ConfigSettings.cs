@@ -47,6 +47,7 @@ namespace dalnotia
                     {
                         CanStart = true;
                     }
+                    certs.Close();
                 }
 
                 // Url, Interval and Autostart must all be present and parse. One failure leaves
@@ -65,6 +66,7 @@ namespace dalnotia
                 {
                     CanStart = false;
                 }
+                key.Close();
             }
             return res;
         }
@@ -92,6 +94,7 @@ namespace dalnotia
                         Guid clientKey = clientSettings.Key;
                         clientSettings.Value.SaveSettings(certs, clientKey.ToString());
                     }
+                    certs.Close();
                 }
 
                 try
@@ -107,6 +110,7 @@ namespace dalnotia
                     }
                 }
                 catch { }
+                key.Close();
             }
             return res;
         }
