@@ -15,10 +15,12 @@ namespace dalnotia
         public void Load(string payload)
         {
             // JsonDocument.Parse throws JsonException on malformed payload.
-            var doc = JsonDocument.Parse(payload);
-            Snils = PluginUtils.FindJsonValue(doc.RootElement, "Snils")?.Trim();
-            Ogrn = PluginUtils.FindJsonValue(doc.RootElement, "Ogrn")?.Trim();
-            Ogrnip = PluginUtils.FindJsonValue(doc.RootElement, "Ogrnip")?.Trim();
+            using (var doc = JsonDocument.Parse(payload))
+            {
+                Snils = PluginUtils.FindJsonValue(doc.RootElement, "Snils")?.Trim();
+                Ogrn = PluginUtils.FindJsonValue(doc.RootElement, "Ogrn")?.Trim();
+                Ogrnip = PluginUtils.FindJsonValue(doc.RootElement, "Ogrnip")?.Trim();
+            }
             // Values are checked only by length after trimming, and a wrong length becomes null
             // rather than an error.
             if (!string.IsNullOrEmpty(Ogrn) && Ogrn.Length != 13)

@@ -118,8 +118,10 @@ namespace dalnotia
                 // the error message below.
                 try
                 {
-                    System.Text.Json.JsonDocument json = System.Text.Json.JsonDocument.Parse(result.Payload);
-                    token_link = PluginUtils.FindJsonValue(json.RootElement, "Url");
+                    using (System.Text.Json.JsonDocument json = System.Text.Json.JsonDocument.Parse(result.Payload))
+                    {
+                        token_link = PluginUtils.FindJsonValue(json.RootElement, "Url");
+                    }
                 }
                 catch { }
             }
