@@ -20,10 +20,10 @@ namespace dalnotia
         public bool ReadSettings()
         {
             bool res = false;
-            RegistryKey key = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\SeldeRio\TORDALOR");
+            RegistryKey key = Registry.CurrentUser.OpenSubKey(ConfigConstants.RegistryPath);
             if (key != null)
             {
-                RegistryKey certs = key.OpenSubKey("Clients");
+                RegistryKey certs = key.OpenSubKey(ConfigConstants.ClientSettings);
                 if (certs != null)
                 {
                     Clients = new Dictionary<Guid, CertificateSettings>();
@@ -74,21 +74,21 @@ namespace dalnotia
         public bool SaveSettings()
         {
             bool res = false;
-            RegistryKey key = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\SeldeRio\TORDALOR");
+            RegistryKey key = Registry.CurrentUser.CreateSubKey(ConfigConstants.RegistryPath);
             if (key != null)
             {
                 try
                 {
                     // The whole Clients tree is removed and rewritten, so tokens deleted in the
                     // form do not survive. If the tree is missing, the exception is ignored.
-                    key.DeleteSubKeyTree("Clients");
+                    key.DeleteSubKeyTree(ConfigConstants.ClientSettings);
                 }
                 catch { }
                 // If Clients is null, the old tree is still gone, so every stored client is
                 // cleared.
                 if (Clients != null)
                 {
-                    RegistryKey certs = key.CreateSubKey("Clients");
+                    RegistryKey certs = key.CreateSubKey(ConfigConstants.ClientSettings);
                     foreach (KeyValuePair<Guid, CertificateSettings> clientSettings in Clients)
                     {
                         Guid clientKey = clientSettings.Key;
