@@ -159,8 +159,8 @@ namespace dalnotia
 
                 {
                     // thumbprint
-                    string displayThumbrpint = "Отпечаток: " + _data.Thumbprint;
-                    GetLabelByIndex(labelIndex).Text = displayThumbrpint;
+                    string displayThumbprint = "Отпечаток: " + _data.Thumbprint;
+                    GetLabelByIndex(labelIndex).Text = displayThumbprint;
                 }
 
                 // display view button

@@ -40,10 +40,10 @@ namespace dalnotia
                             {
                                 // When the filter has neither Ogrn nor Ogrnip, a subject holding
                                 // either of these attribute OIDs drops the certificate.
-                                bool isIP = certData.SubjectValues.TryGetValue("1.2.643.100.1", out string _);
-                                bool isENIP = certData.SubjectValues.TryGetValue("1.2.643.100.5", out string _);
+                                bool hasOgrn = certData.SubjectValues.TryGetValue("1.2.643.100.1", out string _);
+                                bool hasOgrnip = certData.SubjectValues.TryGetValue("1.2.643.100.5", out string _);
 
-                                if ((!isIP && !isENIP))
+                                if ((!hasOgrn && !hasOgrnip))
                                 {
                                     result.Add(certData);
                                 }
@@ -305,17 +305,17 @@ namespace dalnotia
             string hashes = "[";
             // This flag turns true after the first item, so commas go only between items. Two
             // payloads give [{..},{..}], and an empty list gives [].
-            bool first = false;
+            bool isNext = false;
             foreach (HashPayload hp in payload)
             {
-                if (first)
+                if (isNext)
                 {
                     hashes += ",";
                 }
                 // Ids and hashes are inserted without escaping, so they must not contain quotes or
                 // backslashes.
                 hashes += string.Format("{{\"id\": \"{0}\",\"hash\": \"{1}\"}}", hp.id, hp.hash);
-                first = true;
+                isNext = true;
             }
             hashes += "]";
             try

@@ -26,21 +26,21 @@ namespace dalnotia
         static private void logRecord(LoggerSeverity severity, string message)
         {
             DateTime now = DateTime.Now;
-            string base_logger = "[-]";
+            string severityTag = "[-]";
             switch (severity)
             {
                 case LoggerSeverity.LOGGER_INFORMATION:
-                    base_logger = "[I]";
+                    severityTag = "[I]";
                     break;
                 case LoggerSeverity.LOGGER_WARNING:
-                    base_logger = "[W]";
+                    severityTag = "[W]";
                     break;
                 case LoggerSeverity.LOGGER_ERROR:
-                    base_logger = "[E]";
+                    severityTag = "[E]";
                     break;
             }
 
-            string logLine = $"{base_logger} {now:dd.MM.yyyy HH:mm:ss.fff} {message}";
+            string logLine = $"{severityTag} {now:dd.MM.yyyy HH:mm:ss.fff} {message}";
             // The file name and the line stamp come from one DateTime, so a record near midnight
             // goes into the file of its own date.
             string logFile = $@"{System.Windows.Forms.Application.StartupPath}\{logFolder}\{now:yyyy-MM-dd}.txt";
