@@ -648,10 +648,7 @@ namespace dalnotia
         public static string GetAppVersion()
 		{
             Version version = Assembly.GetExecutingAssembly().GetName().Version;
-            DateTime build;
-            DateTime start = new DateTime(2000, 1, 1);
-            start = start.AddDays(version.Build);
-            build = start.AddSeconds(version.Revision * 2);
+            DateTime build = new DateTime(2000, 1, 1).AddDays(version.Build).AddSeconds(version.Revision * 2);
             return String.Format("{0} ({1})", version, build);
         }
     }

@@ -120,8 +120,7 @@ namespace dalnotia
 
         private static string composeUrl(string head, string tail)
         {
-            string conf = head;
-            conf = conf.EndsWith("/") ? conf.Substring(0, conf.Length - 1) : conf;
+            string conf = head.EndsWith("/") ? head.Substring(0, head.Length - 1) : head;
             conf += tail;
             return conf;
         }
